@@ -331,7 +331,7 @@ namespace SupervisorDashboards.Prijem
                                  where kom.barKod == dom.barKod
                                        && (kom.sifraArtikla == dom.sifraArtikla
                                            || kom.obelezje1 == dom.sifraArtikla || kom.obelezje2 == dom.sifraArtikla)
-                                 select kom.Lokacije.Regални.Podrucja.Magacini.nazivMagacina).FirstOrDefault();
+                                 select kom.Lokacije.Regali.Podrucja.Magacini.nazivMagacina).FirstOrDefault();
                         brPartije = (from kods in ent.Komadi
                                      where kods.barKod == dom.barKod
                                            && (kods.sifraArtikla == dom.sifraArtikla

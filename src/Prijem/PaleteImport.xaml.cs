@@ -159,6 +159,84 @@ namespace SupervisorDashboards.Prijem
             }
         }
 
+        /// <summary>
+        /// Runs on a worker thread, so every UI update goes through Dispatcher.Invoke. Reads the
+        /// pallet file, keeps the lines of the receipt's supplier delivery and checks that their
+        /// articles exist; only then can the pallets be confirmed.
+        /// </summary>
+        private void RunUcitavanje(string fpath, int pridobid, string bispdob, CancellationToken token)
+        {
+            try
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    SelectedTabIndex = 1;
+                    ProgressIsIndeterminate = true;
+                    ProgressPercent = 0;
+                    ProgressMessage = "Učitava se fajl sa paletama...";
+                });
+
+                var procitano = PaleteRedList.Ucitaj(fpath);
+
+                if (token.IsCancellationRequested) return;
+
+                var zaPrijem = procitano.Where(r => r.LoadNumber == bispdob).ToList();
+
+                if (!zaPrijem.Any())
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        ProgressIsIndeterminate = false;
+                        ProgressMessage = "U fajlu nema paleta za isporuku " + bispdob + ".";
+                    });
+                    return;
+                }
+
+                zaPrijem.ForEach(r => r.priDobID = pridobid);
+
+                Dispatcher.Invoke(() =>
+                {
+                    ProgressMessage = "Proveravaju se artikli...";
+                });
+
+                List<string> sporni;
+
+                using (var mdb = ModelFactory.getMSWModel())
+                {
+                    var artikli = zaPrijem.Select(r => r.Artikal).Distinct().ToList();
+                    var postojeci = mdb.Artikli.Where(a => artikli.Contains(a.artikal)).Select(a => a.artikal).ToList();
+
+                    sporni = artikli.Except(postojeci).ToList();
+                }
+
+                if (token.IsCancellationRequested) return;
+
+                redovi.Clear();
+                redovi.AddRange(zaPrijem);
+
+                Dispatcher.Invoke(() =>
+                {
+                    SporniArtikli = sporni;
+                    ProgressIsIndeterminate = false;
+                    ProgressPercent = 100;
+                    ProgressMessage = sporni.Any()
+                        ? "Sledeći artikli ne postoje u bazi podataka, palete se ne mogu sačuvati:"
+                        : string.Format("Učitano je {0} redova. Potvrdite čuvanje paleta.", redovi.Count);
+                    // SacuvajUBazu would drop the rows of disputed articles without a word.
+                    CanConfirm = !sporni.Any();
+                });
+            }
+            catch (Exception e)
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    ProgressIsIndeterminate = false;
+                    ProgressMessage = "Došlo je do problema prilikom učitavanja fajla sa paletama. \n\r" +
+                        BasicUtils.ExceptionProcessing.ExtractMessage(e);
+                });
+            }
+        }
+
         private void CancelOcitavanje()
         {
             if (loadTask != null)
@@ -328,11 +406,11 @@ namespace SupervisorDashboards.Prijem
 
                                 Dispatcher.Invoke(() =>
                                 {
-                                    // rowNum is incremented after it is read, so the percentage
-                                    // runs from 0 up to (n-1)/n. For example, with 4 groups it
-                                    // shows 0, 25, 50 and 75. This code is reached only when
+                                    // The pallet just added is counted first, so the percentage
+                                    // runs from 1/n up to 100. For example, with 4 groups it
+                                    // shows 25, 50, 75 and 100. This code is reached only when
                                     // rowCnt is above zero.
-                                    ProgressPercent = (int)Math.Round((double)rowNum++ / rowCnt * 100);
+                                    ProgressPercent = (int)Math.Round((double)++rowNum / rowCnt * 100);
                                 });
                             }
 
