@@ -1379,14 +1379,6 @@ namespace SupervisorDashboards.Performanse
                                 empV1HdrCells.StyleName = uc2S.Name;
                                 empV1HdrCells.Value = "Prijem robe na mobilnim terminalima - ispravno.";
                             }
-
-                            using (var empV1HdrCells = ews.Cells[colHeaderRowIndex, startColIndex, colHeaderRowIndex, 
-                                colIndex])
-                            {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc1S.Name;
-                                empV1HdrCells.Value = "Prijem robe";
-                            }
                         }
 
                         isporukaStartColIndex = ++colIndex;
@@ -1430,6 +1422,14 @@ namespace SupervisorDashboards.Performanse
                                 empV1HdrCells.Merge = true;
                                 empV1HdrCells.StyleName = uc2S.Name;
                                 empV1HdrCells.Value = "Prijem robe na mobilnim terminalima - višak.";
+                            }
+
+                            using (var empV1HdrCells = ews.Cells[colHeaderRowIndex, startColIndex, colHeaderRowIndex, 
+                                colIndex])
+                            {
+                                empV1HdrCells.Merge = true;
+                                empV1HdrCells.StyleName = uc1S.Name;
+                                empV1HdrCells.Value = "Prijem robe";
                             }
                         }
 
@@ -1811,7 +1811,8 @@ namespace SupervisorDashboards.Performanse
                     }
 
                     // Autofits only from the first data row down, so the merged header text in
-                    // rows 1–2 does not widen the columns.
+                    // rows 1–2 does not widen the columns. With no users there is no row to fit.
+                    if (endColIndex > 0)
                     using (ExcelRange rng = ews.Cells[headerRowIndex + 1, 1, endRowIndex + 1, endColIndex])
                     {
                         rng.AutoFitColumns();

@@ -22,6 +22,9 @@ namespace SupervisorDashboards.Prijem
     {
         private CancellationTokenSource cts;
         private Task syncTask;
+        // Set by a full refresh once its rows are in the list; the sync loop then drops its
+        // watermark, so the new rows get their separated quantities on the next pass.
+        private volatile bool listaOsvezena;
 
         #region Dependency Properties
 
@@ -131,17 +134,14 @@ namespace SupervisorDashboards.Prijem
             if (syncTask == null)
             {
                 cts = new CancellationTokenSource();
-                // The Task wraps an async lambda, so the task completes at the first await, not
-                // when the polling loop ends. The continuation below therefore clears cts and
-                // syncTask almost immediately, while the loop keeps running on the token it
-                // captured.
-                syncTask = new Task(async () => await RunQtySync(cts.Token), cts.Token);
+                // Task.Run unwraps the async loop, so the task completes when the polling loop
+                // ends, and only then does the continuation below clear cts and syncTask.
+                syncTask = Task.Run(() => RunQtySync(cts.Token), cts.Token);
                 syncTask.ContinueWith(state =>
                 {
                     cts = null;
                     syncTask = null;
                 });
-                syncTask.Start();
             }
         }
 
@@ -179,6 +179,12 @@ namespace SupervisorDashboards.Prijem
                 {
                     bool b = false;
 
+                    if (listaOsvezena)
+                    {
+                        listaOsvezena = false;
+                        lastT = null;
+                    }
+
                     using (MSWEntities ent = ModelFactory.getMSWModel())
                     {
                         var lista = await (from dor in ent.DirektnoOdvojenaRoba
@@ -205,8 +211,8 @@ namespace SupervisorDashboards.Prijem
                             {
                                 // The lookup runs off the UI thread against the list captured
                                 // above. Rows not currently loaded, for example during a full
-                                // refresh, are skipped. Their totals are not reapplied until a
-                                // newer record raises their group's maximum time again.
+                                // refresh, are skipped; the refresh then resets the watermark, so
+                                // their totals are reapplied on the next pass.
                                 DirektnoOdvajanjeModel doItem = redovi.getItemByKey(red.doID);
                                 if (doItem != null)
                                     Dispatcher.Invoke(() =>
@@ -311,6 +317,8 @@ namespace SupervisorDashboards.Prijem
 
                     }
 
+                    listaOsvezena = true;
+
                     decimal dek = 0.0M;
                     string magac = "";
                     string brPartije = "";
@@ -381,9 +389,11 @@ namespace SupervisorDashboards.Prijem
 
         private async Task ClearOdvajanja()
         {
+            // The polling loop is stopped for the delete and started again after it, if it ran.
+            bool sinhronizacija = syncTask != null;
             try
             {
-                StopSync();
+                await StopSync();
                 using (MSWEntities ent = ModelFactory.getMSWModel())
                 {
                     var zaBrisanje = (from i in ent.DirektnoOdvajanje
@@ -402,14 +412,17 @@ namespace SupervisorDashboards.Prijem
                 // Reloads the list whether or not the delete succeeded, so the grid reflects what
                 // is actually stored.
                 RunFullRefresh();
+                if (sinhronizacija) StartSync();
             }
         }
 
         private async Task ClearOdvajanjaZaKupca(string imeKupca)
         {
+            // The polling loop is stopped for the delete and started again after it, if it ran.
+            bool sinhronizacija = syncTask != null;
             try
             {
-                StopSync();
+                await StopSync();
                 using (MSWEntities ent = ModelFactory.getMSWModel())
                 {
                     // Matches by customer name, so every customer sharing that name within the
@@ -428,6 +441,7 @@ namespace SupervisorDashboards.Prijem
             finally
             {
                 RunFullRefresh();
+                if (sinhronizacija) StartSync();
             }
         }
 

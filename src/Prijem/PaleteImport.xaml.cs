@@ -312,9 +312,8 @@ namespace SupervisorDashboards.Prijem
 
                 if (paleteRedModels.Any())
                 {
-                    // Old pallets are deleted and committed in a separate context before the
-                    // insert transaction starts. If the insert later fails, the receipt is left
-                    // with no pallets.
+                    // Old pallets are only marked for deletion here; they are deleted in the same
+                    // transaction as the new pallets are inserted, so a failed insert keeps them.
                     using (var mdb = ModelFactory.getMSWModel())
                     {
                         Dispatcher.Invoke(() =>
@@ -333,12 +332,7 @@ namespace SupervisorDashboards.Prijem
                             mdb.Palete.Remove(paleta);
                         }
 
-                        mdb.SaveChanges();
-                    }
-
-                    // cuvanje palete u bazu
-                    using (var mdb = ModelFactory.getMSWModel())
-                    {
+                        // cuvanje palete u bazu
                         Dispatcher.Invoke(() =>
                         {
                             ProgressIsIndeterminate = true;
@@ -360,8 +354,8 @@ namespace SupervisorDashboards.Prijem
                             into grp
                             select grp;
 
-                        // The inserts are saved and committed together, so a failure at
-                        // SaveChanges leaves none of the new pallets.
+                        // The deletes and inserts are saved and committed together, so a failure
+                        // at SaveChanges leaves the old pallets and none of the new ones.
                         using (var scope = mdb.Database.BeginTransaction())
                         {
                             var grpslist = grps.ToList();
