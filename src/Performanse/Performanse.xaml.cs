@@ -205,14 +205,13 @@ namespace SupervisorDashboards.Performanse
                     Koeficijenti tk = null;
 
                     // Seeds 34 codes as tens digit = group, units digit = position within the
-                    // group. k/4 is integer division before the cast, so Floor changes nothing.
-                    // Examples: k=0 gives 1+10=11, k=3 gives 14, k=4 gives 21, and k=33 gives
-                    // 2+90=92. The result is 11–14, 21–24 … 81–84, 91, 92.
+                    // group. Examples: k=0 gives 1+10=11, k=3 gives 14, k=4 gives 21, and k=33
+                    // gives 2+90=92. The result is 11–14, 21–24 … 81–84, 91, 92.
                     for (short k = 0; k < 34; k++)
                     {
                         tk = new Koeficijenti()
                         {
-                            koeficijent = (short) ((k%4 + 1) + (Math.Floor((decimal) (k/4) + 1))*10),
+                            koeficijent = (short) ((k%4 + 1) + (k/4 + 1)*10),
                             vrednost = 1
                         };
 
@@ -322,7 +321,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     // The indexer throws if a returned uID has no Korisnici row, so every reported
                     // user must exist in that table.
                     result.operater = users[uId]?.ime;
@@ -376,7 +374,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -426,7 +423,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -476,7 +472,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -525,7 +520,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -592,7 +586,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -658,7 +651,6 @@ namespace SupervisorDashboards.Performanse
                         uID = uId,
                     };
 
-                    result.uID = uId;
                     result.operater = users[uId]?.ime;
                     result.Koeficijenti = KList;
 
@@ -712,13 +704,11 @@ namespace SupervisorDashboards.Performanse
         {
             using (MSWEntities ent = ModelFactory.getMSWModel())
             {
-                var q = await ent.Korisnici.ToDictionaryAsync(i => i.uID, u => u);
-
-                return q;
+                return await ent.Korisnici.ToDictionaryAsync(i => i.uID, u => u);
             }
         }
 
-        #region MyRegion
+        #region Loaders
 
         private async Task<Dictionary<short, SkupPodataka>> LoadUlaganjaStanice(short[] acts, 
             DateTime startTime, DateTime endTime)
@@ -1208,7 +1198,7 @@ namespace SupervisorDashboards.Performanse
             {
                 using (ExcelPackage ep = new ExcelPackage())
                 {
-                    bool venAdded = false;
+                    bool hdrAdded = false;
                     Color uc1Color = Color.DarkGreen;
                     Color uc2Color = Color.LightGreen;
                     Color ic1Color = Color.DarkBlue;
@@ -1264,8 +1254,7 @@ namespace SupervisorDashboards.Performanse
                     int rowIndex = 3;
                     int colIndex = 1;
                     int ulaganjeStartColIndex = 1;
-                    int isporukaStartColIndex = 1;
-                    int totalColIndex = 0;
+                    int blokStartColIndex = 1;
                     int startRowIndex = 1;
                     int colHeaderRowIndex = 1;
                     int headerRowIndex = 2;
@@ -1273,7 +1262,7 @@ namespace SupervisorDashboards.Performanse
                     int endColIndex = 0;
                     int endRowIndex = 0;
 
-                    List<ExcelAddress> poenAddresses = new List<ExcelAddress>();
+                    List<ExcelAddress> vremeAddresses = new List<ExcelAddress>();
 
                     using (var hdrCells = ews.Cells[colHeaderRowIndex, colIndex, headerRowIndex, 2])
                     {
@@ -1290,7 +1279,7 @@ namespace SupervisorDashboards.Performanse
                     foreach (PDataItem item in itemsToPrint)
                     {
                         colIndex = 1;
-                        poenAddresses.Clear();
+                        vremeAddresses.Clear();
                         ews.Cells[rowIndex, colIndex].Value = item.uID;
                         ews.Cells[rowIndex, ++colIndex].Value = item.operater;
 
@@ -1326,17 +1315,17 @@ namespace SupervisorDashboards.Performanse
 
                         rowIndex = rowIndex + 1;
                         startRowIndex = rowIndex;
-                        // isporukaStartColIndex marks where each subgroup header starts and
+                        // blokStartColIndex marks where each subgroup header starts and
                         // startColIndex marks where the top-level group starts. Both are
                         // reassigned before every block.
-                        isporukaStartColIndex = colIndex;
+                        blokStartColIndex = colIndex;
                         startColIndex = colIndex;
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.US_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.US_vremeTotal_H;
 
 
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.US_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[11].value;
@@ -1346,101 +1335,101 @@ namespace SupervisorDashboards.Performanse
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
                         // Group headers in rows 1 and 2 are written only while processing the
-                        // first user. venAdded is set once the last group is merged, because
+                        // first user. hdrAdded is set once the last group is merged, because
                         // merging the same range again for later users would repeat the headers.
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
-                            using (var empV1HdrCells = ews.Cells[headerRowIndex, isporukaStartColIndex, 
+                            using (var blokHdrCells = ews.Cells[headerRowIndex, blokStartColIndex, 
                                 headerRowIndex, colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc2S.Name;
-                                empV1HdrCells.Value = "Prijem robe na stanicama.";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = uc2S.Name;
+                                blokHdrCells.Value = "Prijem robe na stanicama.";
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMOk_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMOk_vremeTotal_H;
 
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMOk_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[21].value;
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 4].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
-                            using (var empV1HdrCells = ews.Cells[headerRowIndex, isporukaStartColIndex, 
+                            using (var blokHdrCells = ews.Cells[headerRowIndex, blokStartColIndex, 
                                 headerRowIndex, colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc2S.Name;
-                                empV1HdrCells.Value = "Prijem robe na mobilnim terminalima - ispravno.";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = uc2S.Name;
+                                blokHdrCells.Value = "Prijem robe na mobilnim terminalima - ispravno.";
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMMo_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMMo_vremeTotal_H;
 
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMMo_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[31].value;
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 4].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
-                            using (var empV1HdrCells = ews.Cells[headerRowIndex, isporukaStartColIndex,
+                            using (var blokHdrCells = ews.Cells[headerRowIndex, blokStartColIndex,
                                 headerRowIndex, colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc2S.Name;
-                                empV1HdrCells.Value = "Prijem robe na mobilnim terminalima - manjak.";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = uc2S.Name;
+                                blokHdrCells.Value = "Prijem robe na mobilnim terminalima - manjak.";
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMVi_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMVi_vremeTotal_H;
 
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.UMVi_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[41].value;
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 4].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
-                            using (var empV1HdrCells = ews.Cells[headerRowIndex, isporukaStartColIndex, 
+                            using (var blokHdrCells = ews.Cells[headerRowIndex, blokStartColIndex, 
                                 headerRowIndex, colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc2S.Name;
-                                empV1HdrCells.Value = "Prijem robe na mobilnim terminalima - višak.";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = uc2S.Name;
+                                blokHdrCells.Value = "Prijem robe na mobilnim terminalima - višak.";
                             }
 
-                            using (var empV1HdrCells = ews.Cells[colHeaderRowIndex, startColIndex, colHeaderRowIndex, 
+                            using (var blokHdrCells = ews.Cells[colHeaderRowIndex, startColIndex, colHeaderRowIndex, 
                                 colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = uc1S.Name;
-                                empV1HdrCells.Value = "Prijem robe";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = uc1S.Name;
+                                blokHdrCells.Value = "Prijem robe";
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
                         startColIndex = colIndex;
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISTN_brojPikova_zadato;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISTN_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISTN_brojPikova_ispProc;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISTN_vremeTotal_H;
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISTN_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[51].value;
                         // In the delivery blocks the nine columns run Zadato, Ispunjeno, Ispunjeno
@@ -1455,10 +1444,10 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 7].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
                             using (var isporukaHdr = 
-                                ews.Cells[headerRowIndex, isporukaStartColIndex, headerRowIndex, colIndex])
+                                ews.Cells[headerRowIndex, blokStartColIndex, headerRowIndex, colIndex])
                             {
                                 isporukaHdr.Merge = true;
                                 isporukaHdr.StyleName = ic2S.Name;
@@ -1466,13 +1455,13 @@ namespace SupervisorDashboards.Performanse
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISMo_brojPikova_zadato;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISMo_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISMo_brojPikova_ispProc;
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISMo_vremeTotal_H;
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
                         ews.Cells[rowIndex, ++colIndex].Value = item.ISMo_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[71].value;
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 4].Address + " * " +
@@ -1481,10 +1470,10 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 7].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
                             using (var isporukaHdr =
-                                ews.Cells[headerRowIndex, isporukaStartColIndex, headerRowIndex, colIndex])
+                                ews.Cells[headerRowIndex, blokStartColIndex, headerRowIndex, colIndex])
                             {
                                 isporukaHdr.Merge = true;
                                 isporukaHdr.StyleName = ic2S.Name;
@@ -1500,25 +1489,25 @@ namespace SupervisorDashboards.Performanse
                             }
                         }
 
-                        isporukaStartColIndex = ++colIndex;
+                        blokStartColIndex = ++colIndex;
                         startColIndex = colIndex;
 
                         ews.Cells[rowIndex, ++colIndex].Value = item.POMo_brojPikova_ispunjeno;
                         ews.Cells[rowIndex, ++colIndex].Value = item.POMo_vremeTotal_H;
-                        poenAddresses.Add(ews.Cells[rowIndex, colIndex]);
+                        vremeAddresses.Add(ews.Cells[rowIndex, colIndex]);
                         ews.Cells[rowIndex, ++colIndex].Value = item.POMo_brojPikova_poSatu;
                         ews.Cells[rowIndex, ++colIndex].Value = KList[91].value;
                         ews.Cells[rowIndex, ++colIndex].Formula = ews.Cells[rowIndex, colIndex - 4].Address + " * " +
                                                                   ews.Cells[rowIndex, colIndex - 1].Address;
 
-                        if (!venAdded)
+                        if (!hdrAdded)
                         {
-                            using (var empV1HdrCells = ews.Cells[headerRowIndex, isporukaStartColIndex,
+                            using (var blokHdrCells = ews.Cells[headerRowIndex, blokStartColIndex,
                                 headerRowIndex, colIndex])
                             {
-                                empV1HdrCells.Merge = true;
-                                empV1HdrCells.StyleName = pc2S.Name;
-                                empV1HdrCells.Value = "Popis robe na mobilnim terminalima";
+                                blokHdrCells.Merge = true;
+                                blokHdrCells.StyleName = pc2S.Name;
+                                blokHdrCells.Value = "Popis robe na mobilnim terminalima";
                             }
 
                             using (var hdrCells = ews.Cells[colHeaderRowIndex, startColIndex, colHeaderRowIndex,
@@ -1565,7 +1554,7 @@ namespace SupervisorDashboards.Performanse
                                 hdrCells.Style.WrapText = true;
                             }
 
-                            venAdded = true;
+                            hdrAdded = true;
                         }
 
                         colIndex = ulaganjeStartColIndex;
@@ -1644,8 +1633,7 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[rowIndex + 3, colIndex].Formula =
                             "SUM(" + new ExcelAddress(startRowIndex, colIndex, rowIndex, colIndex).Address + ")";
 
-                        totalColIndex = colIndex + 1;
-                        endColIndex = totalColIndex;
+                        endColIndex = colIndex + 1;
 
                         colIndex = ulaganjeStartColIndex;
                         rowIndex = rowIndex + 1;
@@ -1794,11 +1782,11 @@ namespace SupervisorDashboards.Performanse
                         ews.Cells[rowIndex + 1, endColIndex].Formula =
                             "SUM(" + new ExcelAddress(rowIndex + 1, ulaganjeStartColIndex, rowIndex + 1, endColIndex - 1).Address + ")";
 
-                        // poenAddresses holds the Vreme online cell of each of the seven blocks on
-                        // the picks row, so this total is hours rather than points. The list is
-                        // cleared for every user.
+                        // vremeAddresses holds the Vreme online cell of each of the seven blocks
+                        // on the picks row, so this total is hours. The list is cleared for every
+                        // user.
                         ews.Cells[rowIndex + 1, endColIndex + 1].Formula =
-                            "SUM(" + string.Join(",", poenAddresses) + ")";
+                            "SUM(" + string.Join(",", vremeAddresses) + ")";
 
                         // Points per hour = Ukupno poena / Ukupno vremena; Excel shows #DIV/0!
                         // when a user logged no time.
