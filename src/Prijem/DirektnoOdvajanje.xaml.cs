@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using BasicUtils;
-using BasicUtils.Interfaces;
 using MSWData;
 using MSWData.DataFactories;
 
@@ -177,7 +176,7 @@ namespace SupervisorDashboards.Prijem
             {
                 try
                 {
-                    bool b = false;
+                    bool canEdit = false;
 
                     if (listaOsvezena)
                     {
@@ -236,13 +235,13 @@ namespace SupervisorDashboards.Prijem
                                        select ps.stID).FirstOrDefault();
                         // Editing is allowed only in receiving states 1 and 6. Any other state,
                         // including no state at all, disables it.
-                        b = stanje == 1 || stanje == 6;
+                        canEdit = stanje == 1 || stanje == 6;
                     }
 
                     Dispatcher.Invoke(() =>
                     {
                         StatusMessage = null;
-                        CanEditOdvajanje = b;
+                        CanEditOdvajanje = canEdit;
                     });
                     await Task.Delay(1000);
                 }
@@ -451,7 +450,7 @@ namespace SupervisorDashboards.Prijem
             {
                 ClearPopup();
                 DirektnoOdvajanjeImport di = new DirektnoOdvajanjeImport(PriDobID);
-                ((ISignalClosing) di).ClosingSignal += DirektnoOdvajanje_ClosingSignal;
+                di.ClosingSignal += DirektnoOdvajanje_ClosingSignal;
                 overlay_ctl.Items.Add(di);
                 overlay_ctl.Visibility = Visibility.Visible;
             }
